@@ -102,9 +102,7 @@ namespace Subassembly {
                 // Compile source in memory
                 System.CodeDom.Compiler.CompilerResults compilerResults = csCompiler.CompileAssemblyFromSource(compilerParams, sourceCodes);
                 if (compilerResults.Errors.HasErrors) {
-                    // The error collection's ToString gives the type name, not the individual
-                    // messages.
-                    throw new System.ApplicationException("Failed to compile assembly from source!" + compilerResults.Errors.ToString());
+                    throw new System.ApplicationException("Failed to compile assembly from source!" + System.Environment.NewLine + string.Join(System.Environment.NewLine, System.Linq.Enumerable.Cast<System.CodeDom.Compiler.CompilerError>(compilerResults.Errors)));
                 }
             }
         }

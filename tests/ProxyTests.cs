@@ -71,5 +71,15 @@ namespace Tests {
             Xunit.Assert.NotEqual(0, run.Item1);
             Xunit.Assert.Contains("ProxyDllTemplate.tpl", run.Item2);
         }
+
+        [Xunit.Fact]
+        public void ReportsTheCompilerErrorsOfABrokenTemplate() {
+            string folder = HostFolder(true);
+            EditTemplate(folder, "Print(\"Draw\")", "Print(\"Draw\"");
+            System.Tuple<int, string> run = Run(folder);
+            Xunit.Assert.NotEqual(0, run.Item1);
+            Xunit.Assert.Matches(@"Failed to compile assembly from source!\r?\n.*error CS\d+", run.Item2);
+            Xunit.Assert.False(System.IO.File.Exists(System.IO.Path.Combine(folder, Proxy)));
+        }
     }
 }
