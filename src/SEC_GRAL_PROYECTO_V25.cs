@@ -78,8 +78,7 @@ namespace Subassembly {
         private static void InitializeMethods(string dllFile) {
             try {
                 // Any failure here, such as a missing DLL, a missing type or a failing
-                // constructor, is swallowed, leaving the fields null so later calls throw on
-                // invocation.
+                // constructor, is rethrown with its cause, so the static constructor fails.
                 System.Reflection.Assembly asm = System.Reflection.Assembly.LoadFrom(dllFile);
                 // The type name must match the class produced from the template after the
                 // placeholder replacements.
@@ -90,7 +89,8 @@ namespace Subassembly {
                 _GetOutputParametersMethod = subassemblyProxyType.GetMethod("GetOutputParameters");
                 _subassemblyProxy = System.Activator.CreateInstance(subassemblyProxyType);
             }
-            catch (System.Exception) {
+            catch (System.Exception ex) {
+                throw new System.ApplicationException("Failed to load the proxy DLL " + dllFile, ex);
             }
         }
         

@@ -73,6 +73,16 @@ namespace Tests {
         }
 
         [Xunit.Fact]
+        public void ReportsWhyTheProxyFailsToLoad() {
+            string folder = HostFolder(true);
+            EditTemplate(folder, "class %SubassemblyClassName_Proxy%", "class Other");
+            System.Tuple<int, string> run = Run(folder);
+            Xunit.Assert.NotEqual(0, run.Item1);
+            Xunit.Assert.Contains("TypeLoadException", run.Item2);
+            Xunit.Assert.DoesNotContain("NullReferenceException", run.Item2);
+        }
+
+        [Xunit.Fact]
         public void ReportsTheCompilerErrorsOfABrokenTemplate() {
             string folder = HostFolder(true);
             EditTemplate(folder, "Print(\"Draw\")", "Print(\"Draw\"");
