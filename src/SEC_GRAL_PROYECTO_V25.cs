@@ -24,13 +24,13 @@ namespace Subassembly {
             _GetInputParametersMethod = null;
             _GetOutputParametersMethod = null;
             // The proxy DLL
-            string ExeFilePath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
+            string assemblyFolderPath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
             // The DLL sits beside this assembly, while the template is found beside the host
             // executable.
-            string proxyDLLFile = System.IO.Path.Combine(ExeFilePath, "2cc41722248042d8aebbba7631192401_Proxy.dll");
-            string ProductShortcutsFolderPath = System.IO.Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath);
+            string proxyDLLFile = System.IO.Path.Combine(assemblyFolderPath, "2cc41722248042d8aebbba7631192401_Proxy.dll");
+            string hostFolderPath = System.IO.Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath);
             // The proxy template file
-            string ProxyTemplatePath = System.IO.Path.Combine(ProductShortcutsFolderPath, "ProxyDllTemplate.tpl");
+            string ProxyTemplatePath = System.IO.Path.Combine(hostFolderPath, "ProxyDllTemplate.tpl");
             bool isRecompile = false;
             // The proxy DLL is rebuilt when it is absent or older than the template; if the
             // template is absent, an existing DLL is used as is.
