@@ -99,7 +99,7 @@ namespace Subassembly {
             System.CodeDom.Compiler.CompilerParameters compilerParams = new System.CodeDom.Compiler.CompilerParameters(assembliesReferenced, outputDLLPath, true);
             compilerParams.GenerateExecutable = false;
             using (Microsoft.CSharp.CSharpCodeProvider csCompiler = new Microsoft.CSharp.CSharpCodeProvider()) {
-                // Compile source in memory
+                // Compile the source into the DLL file
                 System.CodeDom.Compiler.CompilerResults compilerResults = csCompiler.CompileAssemblyFromSource(compilerParams, sourceCodes);
                 if (compilerResults.Errors.HasErrors) {
                     throw new System.ApplicationException("Failed to compile assembly from source!" + System.Environment.NewLine + string.Join(System.Environment.NewLine, System.Linq.Enumerable.Cast<System.CodeDom.Compiler.CompilerError>(compilerResults.Errors)));
